@@ -664,6 +664,9 @@ namespace Bradatec.LibQxt.GPIOComponent {
 		[DllImport(LIB_NAME)]
 		public static extern UInt32 qxt_get_fpga_version();
 
+		[DllImport(LIB_NAME)]
+		public static extern byte qxt_read_free(byte fpga_register);
+
 		/// <summary>
 		/// Each value comes back through a ref parameter. C# requires these to be assigned before
 		/// the call, and the int return is the status.
