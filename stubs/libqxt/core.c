@@ -63,6 +63,8 @@ static void *device_loop(void *arg)
     for (;;) {
         qxt_lock();
         int stop = thread_stop;
+        if (!stop)
+            qxt_dio_tick();
         qxt_unlock();
         if (stop)
             return NULL;

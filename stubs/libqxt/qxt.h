@@ -41,6 +41,9 @@ uint32_t qxt_time_ms(void);
 uint64_t qxt_outputs(void);
 uint64_t qxt_inputs(void);
 
+/* Work of the device thread, run under the state lock every tick. */
+void qxt_dio_tick(void);
+
 /* Board identity shared by the inventories and the logging processor. */
 #define BOARD_LP_VERSION 0x01040002u
 #define BOARD_SERIAL "SB-0042-7731"

@@ -72,10 +72,13 @@ namespace Bradatec.LibQxt.Tests
             uint fpga = GPIO.qxt_get_fpga_version();
             for (byte r = 0; r < 4; r++)
                 Assert.Equal((byte)(fpga >> 8 * r), GPIO.qxt_read_free(r));
+            GPIO.qxt_dio_writedword(0, 0x8001FF7E);
+            GPIO.qxt_dio_writedword(4, 0x12345678);
             for (byte p = 0; p < 8; p++) {
-                Assert.Equal(0, GPIO.qxt_read_free((byte)(0x10 + p)));
-                Assert.Equal(0, GPIO.qxt_read_free((byte)(0x20 + p)));
+                Assert.Equal(GPIO.qxt_dio_readbyte(p), GPIO.qxt_read_free((byte)(0x10 + p)));
+                Assert.Equal(GPIO.qxt_dio_readbyte_fb(p), GPIO.qxt_read_free((byte)(0x20 + p)));
             }
+            Assert.Equal(0x56, GPIO.qxt_read_free(0x25));
             Assert.Equal(0, GPIO.qxt_read_free(0x30));
         }
 
