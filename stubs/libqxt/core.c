@@ -63,8 +63,10 @@ static void *device_loop(void *arg)
     for (;;) {
         qxt_lock();
         int stop = thread_stop;
-        if (!stop)
+        if (!stop) {
             qxt_dio_tick();
+            qxt_irq_tick();
+        }
         qxt_unlock();
         if (stop)
             return NULL;

@@ -46,8 +46,10 @@ static void settle(void)
     }
     uint64_t old = shown;
     shown = next;
-    if (old != next)
+    if (old != next) {
         measure_pulse(old, next);
+        qxt_irq_inputs(old, next);
+    }
 }
 
 static void set_outputs(uint64_t value)

@@ -43,6 +43,9 @@ uint64_t qxt_inputs(void);
 
 /* Work of the device thread, run under the state lock every tick. */
 void qxt_dio_tick(void);
+void qxt_irq_tick(void);
+/* Raises the DIO interrupts that a change of the shown inputs from old to now triggers. */
+void qxt_irq_inputs(uint64_t old, uint64_t now);
 
 /* Board identity shared by the inventories and the logging processor. */
 #define BOARD_LP_VERSION 0x01040002u
