@@ -47,6 +47,13 @@ void qxt_irq_tick(void);
 /* Raises the DIO interrupts that a change of the shown inputs from old to now triggers. */
 void qxt_irq_inputs(uint64_t old, uint64_t now);
 
+/* Hashes [start, stop) of target by mode into digest (see memory.c); 0 or the code, recorded
+ * for fn. reload loads the target into the hash engine first. */
+#define QXT_HASH_KEYS 0
+#define QXT_HASH_BIOS 1
+uint8_t qxt_hash_target(const char *fn, int target, int mode, uint32_t start, uint32_t stop,
+                        const uint8_t *seed, uint8_t *digest, int reload);
+
 /* Board identity shared by the inventories and the logging processor. */
 #define BOARD_LP_VERSION 0x01040002u
 #define BOARD_SERIAL "SB-0042-7731"
