@@ -66,6 +66,7 @@ static void *device_loop(void *arg)
         if (!stop) {
             qxt_dio_tick();
             qxt_irq_tick();
+            qxt_lp_tick();
         }
         qxt_unlock();
         if (stop)

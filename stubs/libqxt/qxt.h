@@ -44,6 +44,7 @@ uint64_t qxt_inputs(void);
 /* Work of the device thread, run under the state lock every tick. */
 void qxt_dio_tick(void);
 void qxt_irq_tick(void);
+void qxt_lp_tick(void);
 /* Raises the DIO interrupts that a change of the shown inputs from old to now triggers. */
 void qxt_irq_inputs(uint64_t old, uint64_t now);
 
