@@ -137,12 +137,18 @@ static struct { int target; uint32_t base, size; uint8_t data[ROM_SIZE]; } engin
 /* Loads target into the engine: 0 or E_PARAM for an unknown target. */
 static uint8_t load(int target)
 {
-    if (target != QXT_HASH_BIOS)
+    if (target == QXT_HASH_KEYS) {
+        memcpy(engine.data, qxt_key_memory(), QXT_KEY_MEMORY_SIZE);
+        engine.base = 0;
+        engine.size = QXT_KEY_MEMORY_SIZE;
+    } else if (target == QXT_HASH_BIOS) {
+        ensure_generated();
+        memcpy(engine.data, rom, ROM_SIZE);
+        engine.base = ROM_START;
+        engine.size = ROM_SIZE;
+    } else {
         return E_PARAM;
-    ensure_generated();
-    memcpy(engine.data, rom, ROM_SIZE);
-    engine.base = ROM_START;
-    engine.size = ROM_SIZE;
+    }
     engine.target = target;
     return 0;
 }

@@ -55,6 +55,10 @@ void qxt_irq_inputs(uint64_t old, uint64_t now);
 uint8_t qxt_hash_target(const char *fn, int target, int mode, uint32_t start, uint32_t stop,
                         const uint8_t *seed, uint8_t *digest, int reload);
 
+/* The protected key memory (lp.c): 4 slots of 32 bytes, slot n at n * 32. */
+#define QXT_KEY_MEMORY_SIZE 128
+const uint8_t *qxt_key_memory(void);
+
 /* Board identity shared by the inventories and the logging processor. */
 #define BOARD_LP_VERSION 0x01040002u
 #define BOARD_SERIAL "SB-0042-7731"
