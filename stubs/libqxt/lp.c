@@ -252,14 +252,17 @@ EXPORT uint8_t qxt_wd_disable(uint8_t device)
     return rc;
 }
 
-EXPORT uint32_t qxtLpReadResetRecord(uint32_t *result)
+/* Copies value to *out while the device is open, else 0 and the failure of fn. */
+static uint32_t read_value(const char *fn, uint32_t *out, uint32_t value)
 {
     qxt_lock();
-    uint8_t rc = qxt_check(__func__);
-    *result = rc ? 0 : (uint32_t)reset_record;
+    uint8_t rc = qxt_check(fn);
+    *out = rc ? 0 : value;
     qxt_unlock();
     return rc ? ERR32(rc) : 0;
 }
+
+EXPORT uint32_t qxtLpReadResetRecord(uint32_t *r) { return read_value(__func__, r, (uint32_t)reset_record); }
 
 EXPORT uint32_t qxtLpClearIntrusionRecord(void)
 {
@@ -353,16 +356,6 @@ EXPORT uint8_t qxt_int_fault_insertion(uint32_t changed, uint32_t status, uint32
             set_battery(n, batteries[n]);
     qxt_unlock();
     return rc;
-}
-
-/* Copies value to *out while the device is open, else 0 and the failure of fn. */
-static uint32_t read_value(const char *fn, uint32_t *out, uint32_t value)
-{
-    qxt_lock();
-    uint8_t rc = qxt_check(fn);
-    *out = rc ? 0 : value;
-    qxt_unlock();
-    return rc ? ERR32(rc) : 0;
 }
 
 EXPORT uint32_t qxtLpReadIntrusionStatus(uint32_t *r) { return read_value(__func__, r, intrusions_open); }
