@@ -329,6 +329,7 @@ static void set_intrusion(int input, int open)
             erase_key(slot, QXT_PKEY_TAMPERREVOKE);
 }
 
+/* A level that falls past both limits at once logs and counts both. */
 static void set_battery(int n, uint32_t mv)
 {
     uint32_t old = level[n];
