@@ -252,17 +252,16 @@ EXPORT uint8_t qxt_wd_disable(uint8_t device)
     return rc;
 }
 
-/* Copies value to *out while the device is open, else 0 and the failure of fn. */
+/* Copies value to *out while the device is open, else 0 and the failure of fn. Callers hold the
+ * lock, so value is read under it. */
 static uint32_t read_value(const char *fn, uint32_t *out, uint32_t value)
 {
-    qxt_lock();
     uint8_t rc = qxt_check(fn);
     *out = rc ? 0 : value;
-    qxt_unlock();
     return rc ? ERR32(rc) : 0;
 }
 
-EXPORT uint32_t qxtLpReadResetRecord(uint32_t *r) { return read_value(__func__, r, (uint32_t)reset_record); }
+EXPORT uint32_t qxtLpReadResetRecord(uint32_t *r) { LOCKED(uint32_t, read_value(__func__, r, (uint32_t)reset_record)); }
 
 EXPORT uint32_t qxtLpClearIntrusionRecord(void)
 {
@@ -359,13 +358,15 @@ EXPORT uint8_t qxt_int_fault_insertion(uint32_t changed, uint32_t status, uint32
     return rc;
 }
 
-EXPORT uint32_t qxtLpReadIntrusionStatus(uint32_t *r) { return read_value(__func__, r, intrusions_open); }
-EXPORT uint32_t qxtLpReadIntrusionRecord(uint32_t *r) { return read_value(__func__, r, intrusion_record); }
+EXPORT uint32_t qxtLpReadIntrusionStatus(uint32_t *r) { LOCKED(uint32_t, read_value(__func__, r, intrusions_open)); }
+EXPORT uint32_t qxtLpReadIntrusionRecord(uint32_t *r) { LOCKED(uint32_t, read_value(__func__, r, intrusion_record)); }
 
 EXPORT uint8_t qxt_int_readintrusion(uint8_t *intrusion, uint8_t mask)
 {
     uint32_t value;
+    qxt_lock();
     uint8_t rc = (uint8_t)read_value(__func__, &value, intrusions_open & mask);
+    qxt_unlock();
     *intrusion = (uint8_t)value;
     return rc;
 }
