@@ -192,9 +192,7 @@ namespace Bradatec.LibQxt.LPComponent
         /// <returns>String containing the event name</returns>
         public static string qxt_LP_Event(byte Event_Number)
         {
-            byte[] tmp = new byte[STRING_SIZE + 10];
-            Marshal.Copy(native_qxt_LP_Event(Event_Number), tmp, 0, tmp.Length);
-            return Encoding.ASCII.GetString(tmp);
+            return Marshal.PtrToStringAnsi(native_qxt_LP_Event(Event_Number));
         }
 
         /// <summary>
@@ -301,7 +299,7 @@ namespace Bradatec.LibQxt.LPComponent
             byte[] buffer = new byte[STRING_SIZE];
             byte success = native_qxt_std_getmanufacturer(buffer);
 
-            manufacturer = Encoding.ASCII.GetString(buffer);
+            manufacturer = Encoding.ASCII.GetString(buffer).TrimEnd('\0');
             return success;
         }
 
@@ -316,7 +314,7 @@ namespace Bradatec.LibQxt.LPComponent
             byte[] buffer = new byte[STRING_SIZE];
             byte success = native_qxt_std_getmodel(buffer);
 
-            model = Encoding.ASCII.GetString(buffer);
+            model = Encoding.ASCII.GetString(buffer).TrimEnd('\0');
             return success;
         }
         #endregion

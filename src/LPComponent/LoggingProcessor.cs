@@ -3,7 +3,7 @@
  * event log, protected key, event counter and clock functions, with named byte codes for those
  * areas alongside. Most members are direct P/Invoke declarations, and managed wrappers exist only
  * where native data needs converting. Text results come either from a fixed buffer the native side
- * fills or from a fixed-length read at a returned pointer, and are decoded as ASCII. qxt_hash
+ * fills (ASCII, trailing NULs trimmed) or up to the NUL at a returned pointer. qxt_hash
  * stages its arrays in unmanaged memory around the native call, and the RTC wrappers translate
  * between DateTime and the sEventRTC record. The class keeps no state of its own, so calls need no
  * order beyond what the native library requires.
@@ -253,16 +253,13 @@ namespace Bradatec.LibQxt.LPComponent
 
         #region DllImports in extern method
         /// <summary>
-        /// Copies exactly 40 bytes from the returned pointer and decodes them as ASCII, so the
-        /// string is always 40 characters long and includes any bytes after the text ends; the
+        /// Reads the NUL-terminated name at the returned pointer (null for a null pointer); the
         /// pointer is not freed here.
         /// </summary>
         [Obsolete("Do not use this event. Refer to event table in documentation instead")]
         public static string qxt_LP_Event(byte Event_Number)
         {
-            byte[] byteArray = new byte[40];
-            Marshal.Copy(native_qxt_LP_Event(Event_Number), byteArray, 0, byteArray.Length);
-            return System.Text.Encoding.ASCII.GetString(byteArray);
+            return Marshal.PtrToStringAnsi(native_qxt_LP_Event(Event_Number));
         }
 
         [DllImport(LIB_NAME, CharSet = CharSet.Ansi, EntryPoint = "qxt_LP_Event")]
@@ -277,9 +274,8 @@ namespace Bradatec.LibQxt.LPComponent
             // the pinned array.
             byte[] manufBuffer = new byte[STRING_SIZE];
             byte val = native_qxt_std_getmanufacturer(manufBuffer);
-            // GetString decodes all 30 bytes, so unused positions become '\0' characters in the
-            // string; nothing is trimmed.
-            manufacturer = System.Text.Encoding.ASCII.GetString(manufBuffer);
+            // GetString decodes all 30 bytes; the '\0' characters of unused positions are trimmed.
+            manufacturer = System.Text.Encoding.ASCII.GetString(manufBuffer).TrimEnd('\0');
             return val;
         }
 
@@ -291,7 +287,7 @@ namespace Bradatec.LibQxt.LPComponent
             // Same pattern and 30-byte limit as qxt_std_getmanufacturer.
             byte[] modelBuffer = new byte[STRING_SIZE];
             byte val = native_qxt_std_getmodel(modelBuffer);
-            model = System.Text.Encoding.ASCII.GetString(modelBuffer);
+            model = System.Text.Encoding.ASCII.GetString(modelBuffer).TrimEnd('\0');
             return val;
         }
 

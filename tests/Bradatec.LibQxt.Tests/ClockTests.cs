@@ -27,8 +27,8 @@ namespace Bradatec.LibQxt.Tests
             Assert.True(inventory.LoggingProcessorVersion.Equals(firmware));
             Assert.Equal(0, LP.qxt_std_getmanufacturer(out string manufacturer));
             Assert.Equal(0, LP.qxt_std_getmodel(out string model));
-            Assert.Matches("^[ -~]+\0+$", manufacturer);
-            Assert.Matches("^[ -~]+\0+$", model);
+            Assert.Matches("^[ -~]+$", manufacturer);
+            Assert.Matches("^[ -~]+$", model);
         }
 
         [Fact]
@@ -63,8 +63,8 @@ namespace Bradatec.LibQxt.Tests
             LP.qxt_rtc_getdate(out DateTime now, ClockType.RealtimeClock);
             Assert.Equal(LP.QXT_WD_EXPIRE, e.eventcode);
             Assert.InRange(now - new DateTime(e.year + 2000, e.month, e.day, e.hour, e.min, e.sec), TimeSpan.Zero, TimeSpan.FromSeconds(3));
-            Assert.StartsWith("Watchdog expired\0", LP.qxt_LP_Event(e.eventcode));
-            Assert.Equal(40, LP.qxt_LP_Event(0xEE).Length);
+            Assert.Equal("Watchdog expired", LP.qxt_LP_Event(e.eventcode));
+            Assert.Equal("Unknown event", LP.qxt_LP_Event(0xEE));
             Assert.Equal(0u, LP.qxtLpReadResetRecord(out uint reset));
             Assert.Equal(1u, reset);
             Assert.Equal(5, LP.qxt_wd_reset(LP.QXT_RUNTIME_WATCHDOG, 0));
