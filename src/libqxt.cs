@@ -217,8 +217,7 @@ namespace Bradatec.LibQxt.GPIOComponent {
 			if (!(obj is VersionInfo)) {
 				return false;
 			} else {
-				var verInfo = (obj as VersionInfo);
-				return Equals (verInfo);
+				return Equals (obj as VersionInfo);
 			}
 		}
 
@@ -463,7 +462,7 @@ namespace Bradatec.LibQxt.GPIOComponent {
 			PlatformSpecial = legacyStruct.platformSpecial;
 			LoggingProcessorVersion = new VersionInfo (legacyStruct.loggingProcessorVersion);
 			// Any nonzero byte counts as online, for example 1 or 0xFF.
-			IsLoggingProcessorOnline = (legacyStruct.isLoggingProcessorOnline == 0) ? false : true;
+			IsLoggingProcessorOnline = legacyStruct.isLoggingProcessorOnline != 0;
 			RtcType = legacyStruct.rtcType;
 		}
 	}
@@ -684,8 +683,7 @@ namespace Bradatec.LibQxt.GPIOComponent {
 
 		[Obsolete ("Use QxtCoreGetFullInventory() instead.")]
 		public static UInt32 qxt_hw_inventory(hw_inventory Inventory) {
-			hw_inventory_marshal legacyStruct;
-			legacyStruct = new hw_inventory_marshal ();
+			hw_inventory_marshal legacyStruct = new hw_inventory_marshal ();
 
 			uint ret = qxt_internal_hw_inventory (ref legacyStruct);
 
@@ -702,8 +700,7 @@ namespace Bradatec.LibQxt.GPIOComponent {
 		/// even when that status reports a failure.
 		/// </summary>
 		public static UInt32 QxtCoreGetFullInventory(CoreInventory inventory) {
-			QXT_CORE_INVENTORY legacyStruct;
-			legacyStruct = new QXT_CORE_INVENTORY ();
+			QXT_CORE_INVENTORY legacyStruct = new QXT_CORE_INVENTORY ();
 
 			uint ret = qxt_internal_core_inventory (ref legacyStruct);
 
