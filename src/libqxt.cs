@@ -123,7 +123,7 @@ namespace Bradatec.LibQxt {
 			byte[] digestResult = null;
 
 			// The last argument, forceReload, is always 0 here.
-			ret = qxt_io_hash_internal (BIOS_SHADOW, (int)mode, startAddress, stopAddress, seed, digest, (byte)0);
+			ret = qxt_io_hash_internal (BIOS_SHADOW, (int)mode, startAddress, stopAddress, seed, digest, LPComponent.LoggingProcessor.BRADATEC_USE_PREVIOUS);
 
 			// A set top bit marks failure. A return of 0x80000001 throws, while 0x00000001 is
 			// treated as success and hashing goes on.
