@@ -208,7 +208,7 @@ EXPORT const char *qxt_LP_Event(uint8_t code)
     static const char checked[40] = "Battery checked", unknown[40] = "Unknown event";
     if (code < sizeof names / sizeof names[0])
         return names[code];
-    return code == 0x0E ? checked : unknown;
+    return code == QXT_BATT_CHECKED ? checked : unknown;
 }
 
 EXPORT uint8_t qxt_wd_enable(uint8_t time, uint8_t units, uint8_t kind, uint8_t action)
